@@ -218,7 +218,7 @@ namespace UploadService
             try
             {
                 string fpath = inapp(HttpContext.Current.Request.PhysicalApplicationPath + src.Replace("/", "\\"));
-                ret = getdir(fpath, ret);
+                ret = getdir(fpath, ret).TrimEnd(',');
             }
             catch (Exception e)
             {
@@ -229,10 +229,10 @@ namespace UploadService
 
         private static string inapp(string path)
         {
-            string root = Path.GetFullPath(HttpContext.Current.Request.PhysicalApplicationPath).TrimEnd('\\');
+            string root = Path.GetFullPath(HttpContext.Current.Request.PhysicalApplicationPath).TrimEnd(Path.DirectorySeparatorChar);
             string full = Path.GetFullPath(path);
-            if (!string.Equals(full.TrimEnd('\\'), root, StringComparison.OrdinalIgnoreCase)
-                && !full.StartsWith(root + "\\", StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(full.TrimEnd(Path.DirectorySeparatorChar), root, StringComparison.OrdinalIgnoreCase)
+                && !full.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             {
                 throw new UnauthorizedAccessException("Path is outside the application folder.");
             }
@@ -254,8 +254,7 @@ namespace UploadService
                 ret = getdir(d, ret);
             }
 
-            char[] charsToTrim = { ',' };
-            return ret.TrimEnd(charsToTrim);
+            return ret;
         }
 
     }
