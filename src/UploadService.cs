@@ -32,12 +32,16 @@ namespace UploadService
                 if (hfc.Count > 0)
                 {
                     string fname = HttpContext.Current.Request.Form["filename"];
-                    string fpath = inapp(HttpContext.Current.Request.PhysicalApplicationPath + fname.Replace("/", "\\"));
+                    string fpath = writable(inapp(HttpContext.Current.Request.PhysicalApplicationPath + fname.Replace("/", "\\")));
 
                     Stream data = hfc[0].InputStream;
 
                     Byte[] buffer = new Byte[data.Length];
-                    data.Read(buffer, 0, (int)data.Length);
+                    int read = 0, n;
+                    while (read < buffer.Length && (n = data.Read(buffer, read, buffer.Length - read)) > 0)
+                    {
+                        read += n;
+                    }
 
                     fl = new FileStream(fpath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
                     fl.Write(buffer, 0, buffer.Length);
@@ -69,7 +73,7 @@ namespace UploadService
                 throw new Exception("Error in imgwrite:" + e.Message);
             }
 
-            string fpath = inapp(HttpContext.Current.Request.PhysicalApplicationPath + fname.Replace("/", "\\"));
+            string fpath = writable(inapp(HttpContext.Current.Request.PhysicalApplicationPath + fname.Replace("/", "\\")));
 
             FileStream fl = null;
             BinaryWriter bw = null;
@@ -109,7 +113,7 @@ namespace UploadService
                     encType = new System.Text.UnicodeEncoding(false, false);
                 }
 
-                string fpath = inapp(HttpContext.Current.Request.PhysicalApplicationPath + fname.Replace("/", "\\"));
+                string fpath = writable(inapp(HttpContext.Current.Request.PhysicalApplicationPath + fname.Replace("/", "\\")));
 
                 sw = new StreamWriter(fpath, true, encType);
                 sw.Write(datatxt);
@@ -134,13 +138,17 @@ namespace UploadService
 
             try
             {
-
+                Uri from = new Uri(uri);
+                if (from.Scheme != Uri.UriSchemeHttp && from.Scheme != Uri.UriSchemeHttps)
+                {
+                    throw new NotSupportedException("Only http and https uris can be downloaded.");
+                }
                 System.Net.WebClient wc = new System.Net.WebClient();
                 br = new BinaryReader(wc.OpenRead(uri));
 
                 byte[] read = null;
                 int n = 0;
-                string fpath = inapp(HttpContext.Current.Request.PhysicalApplicationPath + fname.Replace("/", "\\"));
+                string fpath = writable(inapp(HttpContext.Current.Request.PhysicalApplicationPath + fname.Replace("/", "\\")));
 
                 fl = new FileStream(fpath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                 bw = new BinaryWriter(fl);
@@ -172,7 +180,7 @@ namespace UploadService
             try
             {
                 string fsrc = inapp(HttpContext.Current.Request.MapPath(src));
-                string fpath = inapp(HttpContext.Current.Request.PhysicalApplicationPath + fname.Replace("/", "\\"));
+                string fpath = writable(inapp(HttpContext.Current.Request.PhysicalApplicationPath + fname.Replace("/", "\\")));
                 File.Copy(fsrc, fpath, true);
             }
             catch (Exception e)
@@ -201,7 +209,7 @@ namespace UploadService
             try
             {
                 string fsrc = inapp(HttpContext.Current.Request.PhysicalApplicationPath + src.Replace("/", "\\"));
-                string fpath = inapp(HttpContext.Current.Request.PhysicalApplicationPath + fname.Replace("/", "\\"));
+                string fpath = writable(inapp(HttpContext.Current.Request.PhysicalApplicationPath + fname.Replace("/", "\\")));
                 File.Move(fsrc, fpath);
             }
             catch (Exception e)
@@ -237,6 +245,16 @@ namespace UploadService
                 throw new UnauthorizedAccessException("Path is outside the application folder.");
             }
             return full;
+        }
+
+        private static string writable(string path)
+        {
+            string ext = Path.GetExtension(path).ToLowerInvariant();
+            if (Array.IndexOf(new[] { ".aspx", ".asmx", ".ashx", ".asax", ".ascx", ".master", ".svc", ".config", ".cs", ".vb", ".dll" }, ext) >= 0)
+            {
+                throw new UnauthorizedAccessException("Server files (" + ext + ") can't be written.");
+            }
+            return path;
         }
 
         private String getdir(string dir, string ret)

@@ -23,10 +23,12 @@ call() { curl -s -o /dev/null -w '%{http_code}' "$url/$1" "${@:2}"; }
 gone() { [ -e "$1" ] || printf gone; }
 
 check imgupload "$(call imgupload -F "filename=$dir/up.bin" -F "file=@$scratch/in.bin"; cat "$scratch/up.bin")" 200abc
+check "imgupload of a server page refused" "$(call imgupload -F "filename=$dir/up.aspx" -F "file=@$scratch/in.bin"; gone "$scratch/up.aspx")" 500gone
 check imgwrite "$(call imgwrite -d "fname=$dir/img.bin&datauri=aGVsbG8="; cat "$scratch/img.bin")" 200hello
 check "txtwrite, then txtwrite appends" "$(for i in 1 2; do call txtwrite -d "fname=$dir/a.txt&cname=UTF-8&datatxt=hi"; done; cat "$scratch/a.txt")" 200200hihi
 check "txtwrite UNICODE without BOM" "$(call txtwrite -d "fname=$dir/u.txt&cname=UNICODE&datatxt=hi"; od -An -tx1 "$scratch/u.txt" | tr -d ' \n')" 20068006900
 check download "$(call download -d "fname=$dir/dl.txt&uri=http://127.0.0.1:$port/$dir/a.txt"; cat "$scratch/dl.txt")" 200hihi
+check "download of a file uri refused" "$(call download -d "fname=$dir/f.txt&uri=file://$scratch/in.bin"; gone "$scratch/f.txt")" 500gone
 check filecopy "$(call filecopy -d "fname=$dir/copy.txt&src=~/$dir/a.txt"; cat "$scratch/copy.txt")" 200hihi
 check filemove "$(call filemove -d "fname=$dir/moved.txt&src=$dir/copy.txt"; gone "$scratch/copy.txt"; cat "$scratch/moved.txt")" 200gonehihi
 check filedelete "$(call filedelete -d "fname=$dir/moved.txt"; gone "$scratch/moved.txt")" 200gone
