@@ -144,7 +144,7 @@ namespace UploadService
                     throw new NotSupportedException("Only http and https uris can be downloaded.");
                 }
                 System.Net.WebClient wc = new System.Net.WebClient();
-                br = new BinaryReader(wc.OpenRead(uri));
+                br = new BinaryReader(wc.OpenRead(from));
 
                 byte[] read = null;
                 int n = 0;
