@@ -147,7 +147,6 @@ namespace UploadService
                 br = new BinaryReader(wc.OpenRead(from));
 
                 byte[] read = null;
-                int n = 0;
                 string fpath = writable(inapp(HttpContext.Current.Request.PhysicalApplicationPath + fname.Replace("/", "\\")));
 
                 fl = new FileStream(fpath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
@@ -155,10 +154,9 @@ namespace UploadService
                 do
                 {
                     read = br.ReadBytes(1024);
-                    n = read.Length;
                     bw.Write(read);
                 }
-                while (n == 1024);
+                while (read.Length == 1024);
             }
             catch (Exception e)
             {
